@@ -199,7 +199,7 @@ namespace DeltaSendMail
 
             if (DestinatarioCopiaEmail.Length > 0)
             {
-                MailAddress destId = new MailAddress(DestinatarioCopiaEmail);
+                MailAddress destId = new MailAddress(DestinatarioCopiaEmail, DestinatarioCopiaNome);
                 mailMessage.CC.Add(destId);
             }
 
