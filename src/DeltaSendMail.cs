@@ -199,8 +199,8 @@ namespace DeltaSendMail
 
             if (DestinatarioCopiaEmail.Length > 0)
             {
-                MailAddress destId = new MailAddress(DestinatarioCopiaEmail, DestinatarioCopiaNome);
-                mailMessage.CC.Add(destId);
+                MailAddress destCopia = new MailAddress(DestinatarioCopiaEmail, DestinatarioCopiaNome);
+                mailMessage.CC.Add(destCopia);
             }
 
             if (DestinatarioCopiaOcultaEmail.Length > 0)
