@@ -167,7 +167,6 @@ namespace DeltaSendMail
             _confirmacaoLeitura = false;
             _destinatarioCopiaEmail = "";
             _destinatarioCopiaOcultaEmail = "";
-            _anexo = "";
 
         }
 
